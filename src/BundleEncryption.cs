@@ -1,0 +1,188 @@
+using System;
+using System.IO;
+namespace BundleEncryption
+{
+	public class BundleEncryption
+	{
+		public static int MaxEncryptLengthUnity3D = 1000;
+		public static byte[] EncryptedHeader = new byte[4] { 208, 207, 17, 224 };
+
+		public static readonly int EncrytedHeaderLength = EncryptedHeader.Length;
+
+		public static string DefaultKey => "ENCRYPTION_KEY_PLACEHOLDER";
+
+		public static bool IsEncryptedHeader(byte[] fileBytes)
+		{
+			if (fileBytes.Length >= EncrytedHeaderLength && fileBytes[0] == EncryptedHeader[0] && fileBytes[1] == EncryptedHeader[1] && fileBytes[2] == EncryptedHeader[2] && fileBytes[3] == EncryptedHeader[3])
+			{
+				return true;
+			}
+			return false;
+		}
+
+		public static void EncryptFile(string inputFilePath, string outFilePath)
+		{
+			encryptFile(inputFilePath, outFilePath, getMaxEncryptLength(inputFilePath));
+		}
+
+		public static byte[] DecryptOrReadFile(string inputFilePath)
+		{
+			return decryptOrReadFile(inputFilePath, getMaxEncryptLength(inputFilePath));
+		}
+
+		public static byte[] DecryptOrReadFile(byte[] inputBuffer, string filePathForReportError)
+		{
+			return decryptOrReadBuffer(inputBuffer, getMaxEncryptLength(filePathForReportError), filePathForReportError);
+		}
+
+		private static void encryptFile(string inputFilePath, string outFilePath, int maxEncrytedLength)
+		{
+			try
+			{
+                createParentDirectory(outFilePath);
+                byte[] array = File.ReadAllBytes(inputFilePath);
+                int num = ((maxEncrytedLength == 0) ? array.Length : Math.Min(maxEncrytedLength, array.Length));
+                string defaultKey = DefaultKey;
+                for (int i = 0; i < num; i++)
+                {
+                    int num2 = i % defaultKey.Length;
+                    array[i] = (byte)(array[i] ^ defaultKey[num2]);
+                }
+                using (FileStream fileStream = new FileStream(outFilePath, FileMode.Create, FileAccess.Write))
+                {
+                    using (BinaryWriter binaryWriter = new BinaryWriter(fileStream))
+                    {
+                        binaryWriter.Write(EncryptedHeader);
+                        binaryWriter.Write(array);
+                        binaryWriter.Close();
+                    }
+                    fileStream.Close();
+                }
+            }
+			catch (Exception ex)
+			{
+				throw ex;
+			}
+		}
+
+		private static byte[] decryptOrReadFileCore(long fileLength, int maxLength, BinaryReader br)
+		{
+			bool flag = false;
+			if (fileLength > EncryptedHeader.Length)
+			{
+				byte[] array = br.ReadBytes(EncryptedHeader.Length);
+				if (IsEncryptedHeader(array))
+				{
+					fileLength -= EncryptedHeader.Length;
+					flag = true;
+				}
+				else
+				{
+					br.BaseStream.Seek(0L, SeekOrigin.Begin);
+				}
+			}
+			if (fileLength > int.MaxValue)
+			{
+				throw new Exception("File size error: ");
+			}
+			byte[] array2 = br.ReadBytes((int)fileLength);
+			if (flag)
+			{
+				int num = ((maxLength == 0) ? array2.Length : Math.Min(maxLength, array2.Length));
+				for (int i = 0; i < num; i++)
+				{
+					int num2 = i % DefaultKey.Length;
+					array2[i] = (byte)(array2[i] ^ DefaultKey[num2]);
+				}
+			}
+			return array2;
+		}
+
+		private static byte[] decryptOrReadBuffer(byte[] buffer, int maxLength, string pathForReportError)
+		{
+			try
+            {
+                using (MemoryStream input = new MemoryStream(buffer))
+                {
+                    using (BinaryReader br = new BinaryReader(input))
+                    {
+                        return decryptOrReadFileCore(buffer.Length, maxLength, br);
+                    }
+                }
+            }
+			catch (Exception ex)
+			{
+				throw new Exception(pathForReportError + ex.ToString());
+			}
+		}
+
+		private static byte[] decryptOrReadFile(string path, int maxLength)
+		{
+			try
+			{
+				using (FileStream input = new FileStream(path, FileMode.Open, FileAccess.Read))
+				{
+					using (BinaryReader br = new BinaryReader(input))
+					{
+						return decryptOrReadFileCore(input.Length, maxLength, br);
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				throw new Exception(path + ex.ToString());
+			}
+		}
+
+		public static void createParentDirectory(string fullName)
+		{
+			string directoryName = Path.GetDirectoryName(fullName);
+            if (!Directory.Exists(directoryName))
+            {
+                Directory.CreateDirectory(directoryName);
+            }
+		}
+
+		private static int getMaxEncryptLength(string inputFilePath)
+		{
+			switch (Path.GetExtension(inputFilePath).ToLower())
+			{
+				case ".csv":
+					return 0;
+				case ".unity3d":
+					return MaxEncryptLengthUnity3D;
+				default:
+					return MaxEncryptLengthUnity3D;
+			}
+		}
+
+		public static bool IsEncryptedFile(string path)
+		{
+			try
+			{
+				using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
+				{
+					using (BinaryReader br = new BinaryReader(fs))
+					{
+						bool result = false;
+						if (fs.Length > EncryptedHeader.Length)
+						{
+							byte[] fileBytes = br.ReadBytes(EncryptedHeader.Length);
+							if (IsEncryptedHeader(fileBytes))
+							{
+								result = true;
+							}
+						}
+                        br.Close();
+                        fs.Close();
+						return result;
+                    }
+                }
+			}
+			catch (Exception ex)
+			{
+				throw ex;
+			}
+		}
+	}
+}
