@@ -11,8 +11,8 @@ if (args.Length != 2)
 }
 string input = Path.GetFullPath(args[0]);
 string output = Path.GetFullPath(args[1]);
-EncryptFile(input, output);
 byte[] plain = File.ReadAllBytes(input);
+EncryptFile(input, output);
 Console.WriteLine($"{output} is encrypted: {IsEncryptedFile(output)}");
 Console.WriteLine($"DecryptOrReadFile(path) equals the input: {DecryptOrReadFile(output).SequenceEqual(plain)}");
 Console.WriteLine($"DecryptOrReadFile(bytes, path) equals the input: {DecryptOrReadFile(File.ReadAllBytes(output), output).SequenceEqual(plain)}");
