@@ -137,7 +137,7 @@ namespace BundleEncryption
 		public static void createParentDirectory(string fullName)
 		{
 			string directoryName = Path.GetDirectoryName(fullName);
-            if (!Directory.Exists(directoryName))
+            if (!string.IsNullOrEmpty(directoryName) && !Directory.Exists(directoryName))
             {
                 Directory.CreateDirectory(directoryName);
             }
