@@ -68,7 +68,7 @@ namespace BundleEncryption
 		private static byte[] decryptOrReadFileCore(long fileLength, int maxLength, BinaryReader br)
 		{
 			bool flag = false;
-			if (fileLength > EncryptedHeader.Length)
+			if (fileLength >= EncryptedHeader.Length)
 			{
 				byte[] array = br.ReadBytes(EncryptedHeader.Length);
 				if (IsEncryptedHeader(array))
@@ -165,7 +165,7 @@ namespace BundleEncryption
 					using (BinaryReader br = new BinaryReader(fs))
 					{
 						bool result = false;
-						if (fs.Length > EncryptedHeader.Length)
+						if (fs.Length >= EncryptedHeader.Length)
 						{
 							byte[] fileBytes = br.ReadBytes(EncryptedHeader.Length);
 							if (IsEncryptedHeader(fileBytes))
