@@ -40,20 +40,19 @@ namespace BundleEncryption
 			try
 			{
                 createParentDirectory(outFilePath);
-                byte[] array = File.ReadAllBytes(inputFilePath);
-                int num = ((maxEncrytedLength == 0) ? array.Length : Math.Min(maxEncrytedLength, array.Length));
+                byte[] bytes = File.ReadAllBytes(inputFilePath);
+                int encryptLength = ((maxEncrytedLength == 0) ? bytes.Length : Math.Min(maxEncrytedLength, bytes.Length));
                 string defaultKey = DefaultKey;
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < encryptLength; i++)
                 {
-                    int num2 = i % defaultKey.Length;
-                    array[i] = (byte)(array[i] ^ defaultKey[num2]);
+                    bytes[i] = (byte)(bytes[i] ^ defaultKey[i % defaultKey.Length]);
                 }
                 using (FileStream fileStream = new FileStream(outFilePath, FileMode.Create, FileAccess.Write))
                 {
                     using (BinaryWriter binaryWriter = new BinaryWriter(fileStream))
                     {
                         binaryWriter.Write(EncryptedHeader);
-                        binaryWriter.Write(array);
+                        binaryWriter.Write(bytes);
                         binaryWriter.Close();
                     }
                     fileStream.Close();
