@@ -66,14 +66,14 @@ namespace BundleEncryption
 
 		private static byte[] decryptOrReadFileCore(long fileLength, int maxLength, BinaryReader br)
 		{
-			bool flag = false;
+			bool isEncrypted = false;
 			if (fileLength >= EncryptedHeader.Length)
 			{
-				byte[] array = br.ReadBytes(EncryptedHeader.Length);
-				if (IsEncryptedHeader(array))
+				byte[] header = br.ReadBytes(EncryptedHeader.Length);
+				if (IsEncryptedHeader(header))
 				{
 					fileLength -= EncryptedHeader.Length;
-					flag = true;
+					isEncrypted = true;
 				}
 				else
 				{
@@ -84,17 +84,16 @@ namespace BundleEncryption
 			{
 				throw new Exception("File size error: ");
 			}
-			byte[] array2 = br.ReadBytes((int)fileLength);
-			if (flag)
+			byte[] bytes = br.ReadBytes((int)fileLength);
+			if (isEncrypted)
 			{
-				int num = ((maxLength == 0) ? array2.Length : Math.Min(maxLength, array2.Length));
-				for (int i = 0; i < num; i++)
+				int decryptLength = ((maxLength == 0) ? bytes.Length : Math.Min(maxLength, bytes.Length));
+				for (int i = 0; i < decryptLength; i++)
 				{
-					int num2 = i % DefaultKey.Length;
-					array2[i] = (byte)(array2[i] ^ DefaultKey[num2]);
+					bytes[i] = (byte)(bytes[i] ^ DefaultKey[i % DefaultKey.Length]);
 				}
 			}
-			return array2;
+			return bytes;
 		}
 
 		private static byte[] decryptOrReadBuffer(byte[] buffer, int maxLength, string pathForReportError)
